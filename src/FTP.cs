@@ -37,10 +37,10 @@ namespace MelraNex
 			foreach (Object o in ftpSites.Values)
 			{
 				siteCurr = (FTPSite)o;
-				// Prefix test on the lowercased full path, so LocalRoot must be stored in lower
-				// case to ever match. When several roots match, the last one in hashtable order
-				// wins, not the longest.
-				if (siteCurr.LocalRoot == file.Substring(0, Math.Min(file.Length, siteCurr.LocalRoot.Length)))
+				// Prefix test on the lowercased full path against LocalRoot, which LoadConfig
+				// stores in lower case. When several roots match, the longest wins.
+				if (siteCurr.LocalRoot == file.Substring(0, Math.Min(file.Length, siteCurr.LocalRoot.Length))
+					&& (site == null || siteCurr.LocalRoot.Length > site.LocalRoot.Length))
 				{
 					site = siteCurr;
 				}
@@ -81,7 +81,8 @@ namespace MelraNex
 			foreach (Object o in ftpSites.Values)
 			{
 				siteCurr = (FTPSite)o;
-				if (siteCurr.LocalRoot == file.Substring(0, Math.Min(file.Length, siteCurr.LocalRoot.Length)))
+				if (siteCurr.LocalRoot == file.Substring(0, Math.Min(file.Length, siteCurr.LocalRoot.Length))
+					&& (site == null || siteCurr.LocalRoot.Length > site.LocalRoot.Length))
 				{
 					site = siteCurr;
 				}
@@ -247,7 +248,7 @@ namespace MelraNex
 						switch (strRead.ToUpper())
 						{
 							case "LOCALROOT":
-								site.LocalRoot = textReader.Value;
+								site.LocalRoot = textReader.Value.ToLower();
 								break;
 							case "REMOTEROOT":
 								site.RemoteRoot = textReader.Value;
