@@ -47,6 +47,7 @@ namespace MelraNex.Tests
 	{
 		private readonly FtpServerFixture server;
 		private readonly string local = NewDir();
+		private string password = "secret";
 
 		public FTPTests(FtpServerFixture server)
 		{
@@ -66,7 +67,7 @@ namespace MelraNex.Tests
 		{
 			string dir = Path.GetDirectoryName(typeof(FTP).Assembly.Location);
 			File.WriteAllText(Path.Combine(dir, "servers.xml"), "<servers><server id=\"s\"><host>localhost</host><port>"
-				+ server.Port + "</port><username>user</username><password>secret</password></server></servers>");
+				+ server.Port + "</port><username>user</username><password>" + password + "</password></server></servers>");
 			string sites = "";
 			for (int i = 0; i < roots.Length; i += 2)
 			{
@@ -124,6 +125,16 @@ namespace MelraNex.Tests
 			Assert.Equal("Could not find matching site.", Assert.Throws<Exception>(() => UploadOrDownload.Do(ftp, elsewhere)).Message);
 			Assert.Throws<FileNotFoundException>(() => UploadOrDownload.Do(ftp, local + "/missing.txt"));
 			Assert.Equal("Downloading directories is not available yet.", Assert.Throws<Exception>(() => ftp.Download(local)).Message);
+		}
+
+		[Fact]
+		public void RefusedLoginStopsFolderUpload()
+		{
+			password = "wrong";
+			FTP ftp = Load(local, "/login");
+			Write(local + "/docs/f.txt", "x");
+			WebException e = Assert.Throws<WebException>(() => UploadOrDownload.Do(ftp, local + "/docs"));
+			Assert.Equal(FtpStatusCode.NotLoggedIn, ((FtpWebResponse)e.Response).StatusCode);
 		}
 
 		[Fact]
