@@ -61,7 +61,8 @@ namespace MelraNex
 
 			files = args;
 			// Transfers run on a worker thread so the window keeps painting while they are in
-			// progress.
+			// progress. The handle is made first so that ShowStatus can hand its changes to it.
+			CreateHandle();
 			thread = new Thread(new ThreadStart(ThreadProc));
 			thread.Start();
 
@@ -126,7 +127,13 @@ namespace MelraNex
 			// Returns quietly if called before the label exists.
 			if (l2 == null) return;
 
-			// Called from the worker thread, so this touches controls outside the UI thread.
+			// Called from the worker thread, so the change is handed to the UI thread.
+			if (f.InvokeRequired)
+			{
+				f.BeginInvoke(new Action<string, bool>(ShowStatus), s, error);
+				return;
+			}
+
 			l2.Text = s;
 
 			if (error) 

@@ -2,10 +2,12 @@ namespace MelraNex.Tests
 {
 	using System;
 	using System.Diagnostics;
+	using System.Drawing;
 	using System.IO;
 	using System.Net;
 	using System.Net.Sockets;
 	using System.Threading;
+	using System.Windows.Forms;
 	using Xunit;
 
 	/// <summary>
@@ -135,6 +137,29 @@ namespace MelraNex.Tests
 			Write(local + "/docs/f.txt", "x");
 			WebException e = Assert.Throws<WebException>(() => UploadOrDownload.Do(ftp, local + "/docs"));
 			Assert.Equal(FtpStatusCode.NotLoggedIn, ((FtpWebResponse)e.Response).StatusCode);
+		}
+
+		/// <summary>
+		/// The window as WinMain starts it; the worker's error must reach the label through the UI
+		/// thread, which the cross-thread check enforces.
+		/// </summary>
+		[Fact]
+		public void WindowShowsRefusedLoginInRed()
+		{
+			password = "wrong";
+			Load(local, "/window");
+			Control.CheckForIllegalCrossThreadCalls = true;
+			WaitForm form = new WaitForm(new string[] { Write(local + "/w.txt", "x") });
+			form.Show();
+			Control status = form.Controls[0];
+			for (int i = 0; i < 200 && status.BackColor != Color.Red; i++)
+			{
+				Application.DoEvents();
+				Thread.Sleep(50);
+			}
+			Assert.Equal(Color.Red, status.BackColor);
+			Assert.Contains("530", status.Text);
+			form.Close();
 		}
 
 		[Fact]
