@@ -109,156 +109,164 @@ namespace MelraNex
 
 			FileInfo DLLInfo = new FileInfo(Assembly.GetExecutingAssembly().Location);
 			XmlTextReader textReader = new XmlTextReader(DLLInfo.DirectoryName + @"\servers.xml");
-			// Null resolver stops the reader from fetching external DTDs or entities named in the
-			// file.
-			textReader.XmlResolver = null;
-			FTPServer server = new FTPServer();
+			try
+			{
+				// Null resolver stops the reader from fetching external DTDs or entities named in the
+				// file.
+				textReader.XmlResolver = null;
+				FTPServer server = new FTPServer();
 			 
-			strRead = "";
+				strRead = "";
 			 
-			while (textReader.Read())
-			{    
-				switch (textReader.NodeType)
-				{
-					case(XmlNodeType.Element): 
-						switch (textReader.Name.ToUpper())
-						{
-							case "SERVER":
-								server = new FTPServer();
+				while (textReader.Read())
+				{    
+					switch (textReader.NodeType)
+					{
+						case(XmlNodeType.Element): 
+							switch (textReader.Name.ToUpper())
+							{
+								case "SERVER":
+									server = new FTPServer();
 								
-								// Search attributes 
-								for (int counter = 0; counter < textReader.AttributeCount; counter++)
-								{
-									textReader.MoveToAttribute(counter);
-									switch(textReader.Name.ToUpper())
+									// Search attributes 
+									for (int counter = 0; counter < textReader.AttributeCount; counter++)
 									{
-										case "ID":
-											server.Id = textReader.Value;
-											break;
+										textReader.MoveToAttribute(counter);
+										switch(textReader.Name.ToUpper())
+										{
+											case "ID":
+												server.Id = textReader.Value;
+												break;
+										}
 									}
-								}
-								break;
-						}
+									break;
+							}
 
-						// Remembers the open element so that the following text node knows which
-						// field it fills; the end tag clears it.
-						strRead = textReader.Name.ToUpper();   
-						break;      
-					case(XmlNodeType.EndElement): 
-						switch (textReader.Name.ToUpper())
-						{
-							case "SERVER":
-								// A duplicate or missing server id makes Hashtable.Add throw,
-								// which ends the load.
-								ftpServers.Add(server.Id, server);
-								break;
-						}
+							// Remembers the open element so that the following text node knows which
+							// field it fills; the end tag clears it.
+							strRead = textReader.Name.ToUpper();   
+							break;      
+						case(XmlNodeType.EndElement): 
+							switch (textReader.Name.ToUpper())
+							{
+								case "SERVER":
+									// A duplicate or missing server id makes Hashtable.Add throw,
+									// which ends the load.
+									ftpServers.Add(server.Id, server);
+									break;
+							}
 
-						strRead = "";   
-						break;          
-					case (XmlNodeType.Text): 
-						switch (strRead.ToUpper())
-						{
-							case "HOST":
-							case "ADDRESS":
-								server.Host = textReader.Value;
-								break;
-							case "PORT":
-								server.Port = textReader.Value;
-								break;
-							case "USERNAME":
-								server.Username = textReader.Value;
-								break;
-							case "PASSWORD":
-								server.Password = textReader.Value;
-								break;
-							case "CONNECTMODE":
-								server.ConnectMode = textReader.Value;
-								break;
-							case "TRANSFERMODE":
-								server.TransferType = textReader.Value;
-								break;
-						}         
-						break;
+							strRead = "";   
+							break;          
+						case (XmlNodeType.Text): 
+							switch (strRead.ToUpper())
+							{
+								case "HOST":
+								case "ADDRESS":
+									server.Host = textReader.Value;
+									break;
+								case "PORT":
+									server.Port = textReader.Value;
+									break;
+								case "USERNAME":
+									server.Username = textReader.Value;
+									break;
+								case "PASSWORD":
+									server.Password = textReader.Value;
+									break;
+								case "CONNECTMODE":
+									server.ConnectMode = textReader.Value;
+									break;
+								case "TRANSFERMODE":
+									server.TransferType = textReader.Value;
+									break;
+							}         
+							break;
+					}
 				}
-			}
-			textReader.Close();
+				textReader.Close();
 
 
-			textReader = new XmlTextReader(DLLInfo.DirectoryName + @"\sites.xml");
-			textReader.XmlResolver = null;
-			FTPSite site = new FTPSite();
+				textReader = new XmlTextReader(DLLInfo.DirectoryName + @"\sites.xml");
+				textReader.XmlResolver = null;
+				FTPSite site = new FTPSite();
 			 
-			strRead = "";
+				strRead = "";
 			 
-			while (textReader.Read())
-			{    
-				switch (textReader.NodeType)
-				{
-					case(XmlNodeType.Element): 
-						switch (textReader.Name.ToUpper())
-						{
-							case "SITE":
-								site = new FTPSite();
+				while (textReader.Read())
+				{    
+					switch (textReader.NodeType)
+					{
+						case(XmlNodeType.Element): 
+							switch (textReader.Name.ToUpper())
+							{
+								case "SITE":
+									site = new FTPSite();
 
-								// Search attributes 
-								for (int counter = 0; counter < textReader.AttributeCount; counter++)
-								{
-									textReader.MoveToAttribute(counter);
-									switch(textReader.Name.ToUpper())
+									// Search attributes 
+									for (int counter = 0; counter < textReader.AttributeCount; counter++)
 									{
-										case "ID":
-											site.Id = textReader.Value;
-											break;
+										textReader.MoveToAttribute(counter);
+										switch(textReader.Name.ToUpper())
+										{
+											case "ID":
+												site.Id = textReader.Value;
+												break;
+										}
 									}
-								}
-								break;
+									break;
 
-							case "SERVER":
-								// Search attributes 
-								for (int counter = 0; counter < textReader.AttributeCount; counter++)
-								{
-									textReader.MoveToAttribute(counter);
-									switch(textReader.Name.ToUpper())
+								case "SERVER":
+									// Search attributes 
+									for (int counter = 0; counter < textReader.AttributeCount; counter++)
 									{
-										case "ID":
-											// A server element nested inside a site links the site
-											// to the server by id; its text is not read.
-											site.Server = textReader.Value;
-											break;
+										textReader.MoveToAttribute(counter);
+										switch(textReader.Name.ToUpper())
+										{
+											case "ID":
+												// A server element nested inside a site links the site
+												// to the server by id; its text is not read.
+												site.Server = textReader.Value;
+												break;
+										}
 									}
-								}
-								break;
-						}
-						strRead = textReader.Name.ToUpper();   
-						break;      
-					case(XmlNodeType.EndElement): 
-						switch (textReader.Name.ToUpper())
-						{
-							case "SITE":
-								// Site ids must be unique and non-null, for the same reason as
-								// server ids.
-								ftpSites.Add(site.Id, site);
-								break;
-						}
+									break;
+							}
+							strRead = textReader.Name.ToUpper();   
+							break;      
+						case(XmlNodeType.EndElement): 
+							switch (textReader.Name.ToUpper())
+							{
+								case "SITE":
+									// Site ids must be unique and non-null, for the same reason as
+									// server ids.
+									ftpSites.Add(site.Id, site);
+									break;
+							}
 
-						strRead = "";   
-						break;          
-					case (XmlNodeType.Text): 
-						switch (strRead.ToUpper())
-						{
-							case "LOCALROOT":
-								site.LocalRoot = textReader.Value.ToLower();
-								break;
-							case "REMOTEROOT":
-								site.RemoteRoot = textReader.Value;
-								break;
-						}         
-						break;
+							strRead = "";   
+							break;          
+						case (XmlNodeType.Text): 
+							switch (strRead.ToUpper())
+							{
+								case "LOCALROOT":
+									site.LocalRoot = textReader.Value.ToLower();
+									break;
+								case "REMOTEROOT":
+									site.RemoteRoot = textReader.Value;
+									break;
+							}         
+							break;
+					}
 				}
+				textReader.Close();
+				return true;
 			}
-			textReader.Close();
-			return true;
+			finally
+			{
+				// Releases the file open now also when a duplicate or missing id ends the load.
+				textReader.Close();
+			}
 		}
 
 
