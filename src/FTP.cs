@@ -264,7 +264,7 @@ namespace MelraNex
 			}
 			finally
 			{
-				// Releases the file open now also when a duplicate or missing id ends the load.
+				// Closes whichever reader is open, also when a duplicate or missing id ends the load.
 				textReader.Close();
 			}
 		}
