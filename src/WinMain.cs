@@ -34,7 +34,7 @@ namespace MelraNex
         /// </summary>
         public WaitForm(string[] args) : base() 
         {
-			f = (Form)this;
+			f = this;
 
 			Text = UploadOrDownload.TxtProcessing;
             this.ClientSize = new Size(300, 50);
