@@ -47,8 +47,6 @@ namespace MelraNex
 			ResourceManager resManager = new ResourceManager(UploadOrDownload.ResourceName, this.GetType().Assembly);
 			this.Icon = (resManager.GetObject("main") as System.Drawing.Icon);
 
-			this.ClientSize = new System.Drawing.Size(300, 50);
-
 			// Status
 			l2 = new Label();
 			l2.Left = 0;
