@@ -33,10 +33,8 @@ namespace MelraNex
 
 			FTPSite site = null;
 
-			FTPSite siteCurr = null;
-			foreach (Object o in ftpSites.Values)
+			foreach (FTPSite siteCurr in ftpSites.Values)
 			{
-				siteCurr = (FTPSite)o;
 				// Prefix test on the lowercased full path against LocalRoot, which LoadConfig
 				// stores in lower case. When several roots match, the longest wins.
 				if (siteCurr.LocalRoot == file.Substring(0, Math.Min(file.Length, siteCurr.LocalRoot.Length))
@@ -77,10 +75,8 @@ namespace MelraNex
 
 			FTPSite site = null;
 
-			FTPSite siteCurr = null;
-			foreach (Object o in ftpSites.Values)
+			foreach (FTPSite siteCurr in ftpSites.Values)
 			{
-				siteCurr = (FTPSite)o;
 				if (siteCurr.LocalRoot == file.Substring(0, Math.Min(file.Length, siteCurr.LocalRoot.Length))
 					&& (site == null || siteCurr.LocalRoot.Length > site.LocalRoot.Length))
 				{
