@@ -103,8 +103,8 @@ namespace MelraNex
 		{
 			string strRead;
 
-			FileInfo DLLInfo = new FileInfo(Assembly.GetExecutingAssembly().Location);
-			XmlTextReader textReader = new XmlTextReader(DLLInfo.DirectoryName + @"\servers.xml");
+			FileInfo exeInfo = new FileInfo(Assembly.GetExecutingAssembly().Location);
+			XmlTextReader textReader = new XmlTextReader(exeInfo.DirectoryName + @"\servers.xml");
 			try
 			{
 				// Null resolver stops the reader from fetching external DTDs or entities named in the
@@ -183,7 +183,7 @@ namespace MelraNex
 				textReader.Close();
 
 
-				textReader = new XmlTextReader(DLLInfo.DirectoryName + @"\sites.xml");
+				textReader = new XmlTextReader(exeInfo.DirectoryName + @"\sites.xml");
 				textReader.XmlResolver = null;
 				FTPSite site = new FTPSite();
 			 
