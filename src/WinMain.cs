@@ -117,7 +117,7 @@ namespace MelraNex
 			int i = s.LastIndexOfAny(seps);
 			// Shows the text after the last slash or backslash; for a path that ends in a
 			// separator this gives an empty string.
-			ShowStatus(s.Substring(i < s.Length ? i + 1 : s.LastIndexOfAny(seps, 1) + 1), false);
+			ShowStatus(s.Substring(i + 1), false);
 		}
 
 		public static void ShowStatus(string s, bool error) 
